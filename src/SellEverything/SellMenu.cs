@@ -99,22 +99,22 @@ namespace SellEverything
         {
             slipWin = Paper.Window(Ink.Paper);
             formWin = Paper.Window(Ink.Form);
-            title = Paper.Text(26, Ink.Black, TextAnchor.MiddleLeft, true, false);
-            titleRed = Paper.Text(26, Ink.Red, TextAnchor.MiddleLeft, true, false);
-            sub = Paper.Text(13, Ink.Black, TextAnchor.MiddleLeft, false, false);
-            body = Paper.Text(15, Ink.Black, TextAnchor.MiddleLeft, false, false);
-            bodyBold = Paper.Text(15, Ink.Black, TextAnchor.MiddleLeft, false, false);
-            bodyWrap = Paper.Text(14, Ink.Black, TextAnchor.MiddleLeft, false, true);
-            small = Paper.Text(12, Ink.Grey, TextAnchor.MiddleLeft, false, true);
-            smallRight = Paper.Text(12, Ink.Grey, TextAnchor.MiddleRight, false, false);
-            red = Paper.Text(14, Ink.Red, TextAnchor.MiddleLeft, false, true);
+            title = Paper.Text(26, Ink.Black, Paper.Left, true, false);
+            titleRed = Paper.Text(26, Ink.Red, Paper.Left, true, false);
+            sub = Paper.Text(13, Ink.Black, Paper.Left, false, false);
+            body = Paper.Text(15, Ink.Black, Paper.Left, false, false);
+            bodyBold = Paper.Text(15, Ink.Black, Paper.Left, false, false);
+            bodyWrap = Paper.Text(14, Ink.Black, Paper.Left, false, true);
+            small = Paper.Text(12, Ink.Grey, Paper.Left, false, true);
+            smallRight = Paper.Text(12, Ink.Grey, Paper.Right, false, false);
+            red = Paper.Text(14, Ink.Red, Paper.Left, false, true);
             quote = Paper.Box(Ink.Shade, 14, Ink.Black);
             tabStyle = Paper.Tab(Ink.Paper, 14);
             redBtn = Paper.Button(Ink.Red, Ink.Paper, Ink.RedDark, 13);
             inkBtn = Paper.Button(Ink.Black, Ink.Form, Ink.Red, 13);
             check = Paper.CheckBox();
-            stampSmall = Paper.Text(20, Ink.A(Ink.Red, 0.85f), TextAnchor.MiddleCenter, true, false);
-            stampBig = Paper.Text(34, Ink.A(Ink.Red, 0.9f), TextAnchor.MiddleCenter, true, false);
+            stampSmall = Paper.Text(20, Ink.A(Ink.Red, 0.85f), Paper.Center, true, false);
+            stampBig = Paper.Text(34, Ink.A(Ink.Red, 0.9f), Paper.Center, true, false);
             built = true;
         }
 
