@@ -9,8 +9,8 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
-    public enum FilterMode { Point, Bilinear }
+    public enum HideFlags { None, HideAndDontSave }
+    public enum FilterMode { Point }
     public enum CursorLockMode { None, Locked }
 
     public class Object
@@ -103,7 +103,6 @@ namespace UnityEngine
     public struct Vector3
     {
         public float x, y, z;
-        public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
     }
 
     public struct Rect
