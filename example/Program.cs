@@ -11,8 +11,6 @@ using SellEverything;
 using UnityEngine;
 
 GameHost.StartRun();
-Cursor.lockState = CursorLockMode.Locked;   // the game locks the cursor while playing
-Cursor.visible = false;
 new GameObject("BepInEx_Manager").AddComponent<Plugin>();
 EngineHost.HeldClock = 0f;   // each command is one frame, a second after the last
 

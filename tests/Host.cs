@@ -15,8 +15,6 @@ static class Host
         foreach (var o in Object.FindObjectsOfType(typeof(GameObject))) Object.Destroy(o);
         EngineHost.HeldClock = 100f;
         GameHost.StartRun();
-        Cursor.lockState = CursorLockMode.Locked;
-        Cursor.visible = false;
         new GameObject("BepInEx_Manager").AddComponent<Plugin>();
     }
 

@@ -50,11 +50,8 @@ namespace UnityEngine
             GUI.row = null;
             GUI.controls = 0;
             GUI.clicked = clicked;
-            foreach (var mb in Behaviours())
-            {
-                Event.current = e;
-                mb.Call("OnGUI");
-            }
+            Event.current = e;
+            foreach (var mb in Behaviours()) mb.Call("OnGUI");
             return GUI.lines;
         }
     }

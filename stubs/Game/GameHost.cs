@@ -15,7 +15,7 @@ public static class GameHost
     public static PlayerAvatar Local;
     public static readonly List<PlayerAvatar> Players = new List<PlayerAvatar>();
 
-    /// <summary>A new single-player run in the shop: the local player alone, 100 of 100 HP.</summary>
+    /// <summary>A new single-player run in the shop: the local player alone, 100 of 100 HP, the cursor locked for play.</summary>
     public static void StartRun()
     {
         Place = "shop";
@@ -26,6 +26,8 @@ public static class GameHost
         StatsManager.instance = new StatsManager();
         PlayerController.instance = new PlayerController { EnergyStart = 40f, EnergyCurrent = 40f };
         Local = AddPlayer("You", 100);
+        Cursor.lockState = CursorLockMode.Locked;
+        Cursor.visible = false;
     }
 
     public static void EndRun()
