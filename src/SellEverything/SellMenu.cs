@@ -38,7 +38,7 @@ namespace SellEverything
         /// Height starts at 0 and is reset to 0 on every OnGUI pass, so GUILayout.Window sizes it
         /// to the content. The x and y values persist, so a dragged position sticks.
         /// </summary>
-        private Rect window = new Rect(60f, 60f, 480f, 0f);
+        private Rect window = new Rect(60f, 60f, Width, 0f);
         private int tab;
         private string status = "";
         /// <summary>
@@ -408,7 +408,7 @@ namespace SellEverything
                 return;
             }
 
-            Net.Request("health", Game.SteamId(me), "", amount);
+            Net.Request(Net.Health, Game.SteamId(me), "", amount);
             Say(Voice.ShopHealthSold(amount, pay), "CONFISCATED");
         }
 
@@ -448,7 +448,7 @@ namespace SellEverything
             // singleplayer, this method leaves the dictionary value untouched.
             if (!Game.IsHostOrSingleplayer) dict[id] = level - 1;
             RemoveUpgradeEffectNow(dictName);
-            Net.Request("upgrade", id, dictName, 1);
+            Net.Request(Net.Upgrade, id, dictName, 1);
             Say(Voice.ShopUpgradeSold(Game.PrettyUpgrade(dictName), Plugin.UpgradePrice.Value), "SEIZED");
         }
 
@@ -510,7 +510,7 @@ namespace SellEverything
 
             // The request is sent before the local decrement, the reverse of the order in
             // SellUpgrade.
-            Net.Request("item", Game.SteamId(me), key, 1);
+            Net.Request(Net.Item, Game.SteamId(me), key, 1);
             if (!Game.IsHostOrSingleplayer) dict[key] = have - 1;
             Say(Voice.ShopItemSold(Game.ItemDisplayName(key), price), "RECLAIMED");
         }
@@ -564,7 +564,7 @@ namespace SellEverything
         private void SellFriend(object friend)
         {
             string name = Game.PlayerName(friend);
-            Net.Request("friend", Game.SteamId(me), Game.SteamId(friend), 0);
+            Net.Request(Net.Friend, Game.SteamId(me), Game.SteamId(friend), 0);
             Say(Voice.TaxFriendSold(name, Plugin.FriendPrice.Value), "LIQUIDATED");
         }
 
