@@ -58,8 +58,7 @@ namespace SellEverything
 
             try
             {
-                var pn = PhotonNetworkT;
-                var client = Game.Get(pn, "NetworkingClient");
+                var client = Game.Get(PhotonNetworkT, "NetworkingClient");
                 if (client == null)
                 {
                     // Photon isn't fully up yet; try again next time.
@@ -70,7 +69,7 @@ namespace SellEverything
 
                 // Locate the event by name, then create the delegate with the event's
                 // real type via Delegate.CreateDelegate.
-                System.Reflection.EventInfo ev = null;
+                EventInfo ev = null;
                 for (var et = client.GetType(); et != null && ev == null; et = et.BaseType)
                     ev = et.GetEvent("EventReceived", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
 
@@ -99,7 +98,6 @@ namespace SellEverything
         {
             try
             {
-                var pn = PhotonNetworkT;
                 var opts = Activator.CreateInstance(Game.T("Photon.Realtime.RaiseEventOptions"));
                 var targetGroup = Game.T("Photon.Realtime.ReceiverGroup");
                 Traverse.Create(opts).Field("Receivers").SetValue(Enum.ToObject(targetGroup, /*MasterClient*/ 2));
@@ -107,7 +105,7 @@ namespace SellEverything
                 var send = Traverse.Create(Game.T("ExitGames.Client.Photon.SendOptions")).Field("SendReliable").GetValue();
 
                 // (byte code, object content, RaiseEventOptions, SendOptions)
-                var raiseEvent = pn.GetMethods(BindingFlags.Public | BindingFlags.Static)
+                var raiseEvent = PhotonNetworkT.GetMethods(BindingFlags.Public | BindingFlags.Static)
                     .FirstOrDefault(m => m.Name == "RaiseEvent" && m.GetParameters().Length == 4);
                 if (raiseEvent == null) return false;
                 raiseEvent.Invoke(null, new object[] { SellEventCode, payload, opts, send });
