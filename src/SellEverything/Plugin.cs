@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using BepInEx;
 using BepInEx.Configuration;
 using BepInEx.Logging;
@@ -63,15 +64,15 @@ namespace SellEverything
     /// <summary>Safe, cached reflection into R.E.P.O.'s mostly private game code.</summary>
     internal static class Game
     {
-        const System.Reflection.BindingFlags All = System.Reflection.BindingFlags.Instance
-            | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public
-            | System.Reflection.BindingFlags.Static;
+        const BindingFlags All = BindingFlags.Instance
+            | BindingFlags.NonPublic | BindingFlags.Public
+            | BindingFlags.Static;
 
         static readonly Dictionary<string, Type> typeCache = new Dictionary<string, Type>();
-        static readonly Dictionary<(Type, string), System.Reflection.MemberInfo> memberCache
-            = new Dictionary<(Type, string), System.Reflection.MemberInfo>();
-        static readonly Dictionary<(Type, string), System.Reflection.MethodInfo[]> methodCache
-            = new Dictionary<(Type, string), System.Reflection.MethodInfo[]>();
+        static readonly Dictionary<(Type, string), MemberInfo> memberCache
+            = new Dictionary<(Type, string), MemberInfo>();
+        static readonly Dictionary<(Type, string), MethodInfo[]> methodCache
+            = new Dictionary<(Type, string), MethodInfo[]>();
 
         public static Type T(string name)
         {
@@ -83,17 +84,17 @@ namespace SellEverything
             return t;
         }
 
-        static System.Reflection.MemberInfo FindMember(Type type, string name, bool isStatic)
+        static MemberInfo FindMember(Type type, string name, bool isStatic)
         {
             var key = (type, name + (isStatic ? "#s" : ""));
             if (memberCache.TryGetValue(key, out var m)) return m;
 
-            var flags = System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic
-                | (isStatic ? System.Reflection.BindingFlags.Static : System.Reflection.BindingFlags.Instance);
+            var flags = BindingFlags.Public | BindingFlags.NonPublic
+                | (isStatic ? BindingFlags.Static : BindingFlags.Instance);
             for (var t = type; t != null && m == null; t = t.BaseType)
             {
-                m = t.GetField(name, flags | System.Reflection.BindingFlags.DeclaredOnly)
-                 ?? (System.Reflection.MemberInfo)t.GetProperty(name, flags | System.Reflection.BindingFlags.DeclaredOnly);
+                m = t.GetField(name, flags | BindingFlags.DeclaredOnly)
+                 ?? (MemberInfo)t.GetProperty(name, flags | BindingFlags.DeclaredOnly);
             }
             memberCache[key] = m;
             return m;
@@ -109,8 +110,8 @@ namespace SellEverything
             {
                 switch (FindMember(type, name, isType))
                 {
-                    case System.Reflection.FieldInfo f: return f.GetValue(target);
-                    case System.Reflection.PropertyInfo p: return p.CanRead ? p.GetValue(target, null) : null;
+                    case FieldInfo f: return f.GetValue(target);
+                    case PropertyInfo p: return p.CanRead ? p.GetValue(target, null) : null;
                 }
             }
             catch { }
@@ -127,8 +128,8 @@ namespace SellEverything
             {
                 switch (FindMember(type, name, isType))
                 {
-                    case System.Reflection.FieldInfo f: f.SetValue(target, value); return true;
-                    case System.Reflection.PropertyInfo p when p.CanWrite: p.SetValue(target, value, null); return true;
+                    case FieldInfo f: f.SetValue(target, value); return true;
+                    case PropertyInfo p when p.CanWrite: p.SetValue(target, value, null); return true;
                 }
             }
             catch (Exception e)
