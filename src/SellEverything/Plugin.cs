@@ -410,8 +410,7 @@ namespace SellEverything
                     var go = ((Component)attr).gameObject;
                     if (IsMultiplayer)
                     {
-                        var pn = T("Photon.Pun.PhotonNetwork");
-                        if (TryCall(null, pn, "Destroy", out _, go)) return true;
+                        if (TryCall(null, T("Photon.Pun.PhotonNetwork"), "Destroy", out _, go)) return true;
                     }
                     UnityEngine.Object.Destroy(go);
                     return true;
